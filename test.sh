@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Builds the program, signs a throwaway document with openssl and checks the exit codes.
 set -u
-dotnet build -nologo -v q src/BrireVan.Core/AxiomDll || exit 1
-exe=$PWD/src/BrireVan.Core/AxiomDll/bin/Debug/net48/SignatureCertification.exe
+dotnet build -nologo -v q src/TalviTec.SymeDor.SignatureCertification || exit 1
+exe=$PWD/src/TalviTec.SymeDor.SignatureCertification/bin/Debug/net48/SignatureCertification.exe
 cd "$(mktemp -d)"
 openssl req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=test -days 1 2>/dev/null || exit 1
 body='<doc><a>1</a></doc>'
