@@ -64,8 +64,7 @@ namespace TalviTec.SymeDor.SignatureCertification
 				{
 					throw new CryptographicException("Verification failed: No value was found in the document.");
 				}
-				string Value = valueElement.InnerText;
-				byte[] hashvalue = Convert.FromBase64String(Value);
+				byte[] hashvalue = Convert.FromBase64String(valueElement.InnerText);
 
 				XmlDocument DocCopy = new XmlDocument();
 				DocCopy.PreserveWhitespace = true;
@@ -74,11 +73,10 @@ namespace TalviTec.SymeDor.SignatureCertification
 				// Remove signature element
 				System.Xml.XmlNode copy = DocCopy.DocumentElement;
 				copy.RemoveChild( copy.LastChild );
-				string DocString = DocCopy.InnerXml;
 
 				// Encode the signed document.
 				System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-				byte[] hashbytes = encoding.GetBytes(DocString);
+				byte[] hashbytes = encoding.GetBytes(DocCopy.InnerXml);
 				// Verify the hash and return the result.
 				bool verified = Key.VerifyData(hashbytes,new SHA1CryptoServiceProvider(), hashvalue);
 				return verified ? 1 : 0;
