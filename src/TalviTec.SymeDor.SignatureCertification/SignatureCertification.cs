@@ -64,7 +64,7 @@ namespace TalviTec.SymeDor.SignatureCertification
 				{
 					throw new CryptographicException("Verification failed: No value was found in the document.");
 				}
-				byte[] hashvalue = Convert.FromBase64String(valueElement.InnerText);
+				byte[] signature = Convert.FromBase64String(valueElement.InnerText);
 
 				XmlDocument DocCopy = new XmlDocument();
 				DocCopy.PreserveWhitespace = true;
@@ -76,9 +76,9 @@ namespace TalviTec.SymeDor.SignatureCertification
 
 				// Encode the signed document.
 				System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-				byte[] hashbytes = encoding.GetBytes(DocCopy.InnerXml);
+				byte[] documentBytes = encoding.GetBytes(DocCopy.InnerXml);
 				// Verify the hash and return the result.
-				bool verified = Key.VerifyData(hashbytes,new SHA1CryptoServiceProvider(), hashvalue);
+				bool verified = Key.VerifyData(documentBytes,new SHA1CryptoServiceProvider(), signature);
 				return verified ? 1 : 0;
 			}
 			catch(CryptographicException e)
